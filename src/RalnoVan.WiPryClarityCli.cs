@@ -47,6 +47,10 @@ namespace TelriNia {
             clarity = instance;
             this.WiPryDidConnectCallbackIn = (WiPryDidConnectCallbackDelegateIn)(System.Delegate.Combine(this.WiPryDidConnectCallbackIn, new WiPryDidConnectCallbackDelegateIn(this.WiPryDidConnectCallbackHandler)));
             this.WiPryDataReceivedCallbackIn = (WiPryDataReceivedCallbackDelegateIn)(System.Delegate.Combine(this.WiPryDataReceivedCallbackIn, new WiPryDataReceivedCallbackDelegateIn(this.WiPryDataReceivedCallbackHandler)));
+            // The fields keep both delegates alive for as long as the native side may call them.
+            if ((clarity != null)) {
+                oscium.WiPryClarity.SetCallbacks(clarity, System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(this.WiPryDidConnectCallbackIn), System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(this.WiPryDataReceivedCallbackIn));
+            }
         }
         private unsafe void ReleaseNativeResources() {
             if ((clarity != null)) {
