@@ -1,7 +1,7 @@
 // Collects three sweeps in one band and prints them: dotnet run --project example -- 2.4|5|6|dual
 using TelriNia;
 
-Action<WiPryClarityCli>? startCollecting = (args.Length == 1 ? args[0] : null) switch {
+Action<WiPryClarityCli> startCollecting = (args.Length == 1 ? args[0] : null) switch {
     "2.4" => cli => cli.StartCollect2_4GHzData(),
     "5" => cli => cli.StartCollect5GHzData(),
     "6" => cli => cli.StartCollect6GHzData(),

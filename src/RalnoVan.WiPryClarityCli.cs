@@ -3,8 +3,8 @@ namespace TelriNia {
     public partial class WiPryClarityCli : System.IDisposable {
         /// <summary>
         /// These fields are static, so every instance shares one native handle, sample buffer and
-        /// connection flag. Constructing a second instance replaces the handle, and disposing or
-        /// ending any instance clears it for all of them.
+        /// connection flag. Constructing a second instance ends and releases the earlier native object
+        /// and replaces the handle, and disposing or ending any instance clears it for all of them.
         /// </summary>
         private static unsafe oscium.WiPryClarity* clarity;
         private static byte isConnected;
@@ -44,6 +44,7 @@ namespace TelriNia {
                     NativeModule.Delete(allocation, 4u);
                 }
             }
+            this.ReleaseNativeResources();
             clarity = instance;
             this.WiPryDidConnectCallbackIn = (WiPryDidConnectCallbackDelegateIn)(System.Delegate.Combine(this.WiPryDidConnectCallbackIn, new WiPryDidConnectCallbackDelegateIn(this.WiPryDidConnectCallbackHandler)));
             this.WiPryDataReceivedCallbackIn = (WiPryDataReceivedCallbackDelegateIn)(System.Delegate.Combine(this.WiPryDataReceivedCallbackIn, new WiPryDataReceivedCallbackDelegateIn(this.WiPryDataReceivedCallbackHandler)));

@@ -101,5 +101,15 @@ namespace TelriNia.Tests {
             cli.Dispose();
             Assert.False(cli.DidStartCommunication());
         }
+
+        [Fact]
+        public void ConstructingAnotherInstanceReleasesTheEarlierAnalyser() {
+            WiPryClarityCli first = Connected();
+            first.StartCollect2_4GHzData();
+            Assert.True(sweeps.TryTake(out _, Timeout));
+            using WiPryClarityCli second = new WiPryClarityCli();
+            Drain();
+            Assert.False(sweeps.TryTake(out _, Quiet));
+        }
     }
 }
