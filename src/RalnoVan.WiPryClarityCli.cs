@@ -175,9 +175,9 @@ namespace TelriNia {
         protected void raise_WiPryDidConnectedCallbackHandlerOut() {
             // The handler list is copied to a local first, so a concurrent remove cannot null it
             // between the check and the call.
-            WiPryConnectedCallbackDelegateOut wiPryDataReceivedCallbackDelegateOut1 = this.connectedHandlers;
-            if ((wiPryDataReceivedCallbackDelegateOut1 != default(TelriNia.WiPryClarityCli.WiPryConnectedCallbackDelegateOut))) {
-                wiPryDataReceivedCallbackDelegateOut1.Invoke();
+            WiPryConnectedCallbackDelegateOut handlers = this.connectedHandlers;
+            if ((handlers != null)) {
+                handlers.Invoke();
             }
         }
         public event WiPryDataReceivedCallbackDelegateOut WiPryDataReceivedCallbackHandlerOut {
@@ -192,9 +192,9 @@ namespace TelriNia {
         }
         protected void raise_WiPryDataReceivedCallbackHandlerOut(
                 System.Collections.Generic.List<float> data, TelriNia.WiPryClarityCli.WiPryClarityDataType dataType) {
-            WiPryDataReceivedCallbackDelegateOut wiPryDataReceivedCallbackDelegateOut1 = this.dataReceivedHandlers;
-            if ((wiPryDataReceivedCallbackDelegateOut1 != default(TelriNia.WiPryClarityCli.WiPryDataReceivedCallbackDelegateOut))) {
-                wiPryDataReceivedCallbackDelegateOut1.Invoke(data, dataType);
+            WiPryDataReceivedCallbackDelegateOut handlers = this.dataReceivedHandlers;
+            if ((handlers != null)) {
+                handlers.Invoke(data, dataType);
             }
         }
     }
