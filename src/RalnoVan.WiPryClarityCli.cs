@@ -3,8 +3,9 @@ namespace TelriNia {
     public partial class WiPryClarityCli : System.IDisposable {
         /// <summary>
         /// These fields are static, so every instance shares one native handle, sample buffer and
-        /// connection flag. Constructing a second instance ends and releases the earlier native object
-        /// and replaces the handle, and disposing or ending any instance clears it for all of them.
+        /// connection flag. Constructing a second instance replaces the handle, and disposing or
+        /// ending any instance clears it for all of them.
+        /// The earlier native object is ended and released before its handle is replaced.
         /// </summary>
         private static unsafe oscium.WiPryClarity* clarity;
         private static byte isConnected;
