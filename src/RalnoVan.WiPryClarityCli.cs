@@ -86,7 +86,6 @@ namespace TelriNia {
         /// method on any instance does nothing until a new instance is constructed.
         /// </summary>
         public unsafe bool EndCommunication() {
-            bool result;
             bool ended = false;
             if ((clarity != null)) {
                 if (oscium.WiPryClarity.DidStartCommunication(clarity)) {
@@ -101,19 +100,10 @@ namespace TelriNia {
                 // Clearing the flag makes the start and stop methods do nothing from here on.
                 isConnected = 0;
             }
-            result = ended;
-            return result;
+            return ended;
         }
         public bool IsConnected() {
-            byte connectedFlag;
-            if ((isConnected == 0)) {
-                connectedFlag = 0;
-            }
-            else {
-                connectedFlag = 1;
-            }
-            byte result = connectedFlag;
-            return result != 0;
+            return isConnected != 0;
         }
         public unsafe void StartCollect2_4GHzData() {
             // Collection starts only after the connect callback has fired; before that the call is
@@ -142,14 +132,12 @@ namespace TelriNia {
             }
         }
         public unsafe bool StopDataCollection() {
-            bool result;
             bool stopped = false;
             if (((clarity != null) 
                         && (isConnected != 0))) {
                 stopped = oscium.WiPryClarity.StopDataCollection(clarity);
             }
-            result = stopped;
-            return result;
+            return stopped;
         }
         protected virtual void Dispose(bool disposing) {
             // When disposing is false, nothing is released.
